@@ -56,7 +56,11 @@ namespace UnityEngine
             return count;
         }
 
-        public void SetParticles(Particle[] source, int size) => particles = source[..size];
+        public void SetParticles(Particle[] source, int size)
+        {
+            Array.Resize(ref particles, size);
+            Array.Copy(source, particles, size);
+        }
 
         public void Clear() => particles = new Particle[0];
 

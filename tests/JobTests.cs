@@ -297,8 +297,9 @@ public class JobTests : IDisposable
     [Fact]
     public void LinksOverTheRadio()
     {
-        Assert.True(XbeeCommunication.sendData(XbeeCommunication.createFrame('S', 300)));
-        Assert.Equal(21, XbeeCommunication.createFrame('S', 300).FRAME_TOTAL_BYTES);
+        XbeeFrame command = XbeeCommunication.createFrame('S', 300);
+        Assert.Equal(21, command.FRAME_TOTAL_BYTES);
+        Assert.True(XbeeCommunication.sendData(command));
         AssertReceived("S 300");
 
         byte[] frame = RxFrame((90, 1000), (12.5f, 300));

@@ -67,7 +67,6 @@ namespace UnityEngine
         /// <summary>Blends a toward b by t (held to 0..1) along the shorter way and normalizes.</summary>
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
         {
-            t = Mathf.Clamp(t, 0, 1);
             float sign = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w < 0 ? -1 : 1;
             var q = new Quaternion(Mathf.Lerp(a.x, sign * b.x, t), Mathf.Lerp(a.y, sign * b.y, t),
                                    Mathf.Lerp(a.z, sign * b.z, t), Mathf.Lerp(a.w, sign * b.w, t));

@@ -38,6 +38,8 @@ public class Main : MonoBehaviour
 
     public int maxNumberPoints = 10;
     int pointIndex = 0;
+    // Set by endingMapping, which may run on the mapping thread; Update pauses the view on the main thread.
+    volatile bool pausePoints = false;
 
     //Mapping
     Thread serialThread;
@@ -87,6 +89,11 @@ public class Main : MonoBehaviour
             }            
         }
 
+
+        if(pausePoints){
+            pausePoints = false;
+            pointsSystem.Pause();
+        }
 
         // Only the first pointIndex particles are drawn, so unused slots stay hidden.
         pointsSystem.SetParticles (pointsArr, pointIndex);
@@ -290,7 +297,7 @@ public class Main : MonoBehaviour
             if(pointCloudFile.exists()){
                 pointCloudFile.dispose();
             }
-            pointsSystem.Pause();
+            pausePoints = true;
         }
         
     }

@@ -104,14 +104,13 @@ public static class XbeeCommunication
             if(serialBuffer[0] == startFrameByte){
                 // Reads two length bytes and the frame type; frames of other types are skipped by
                 // searching for the next delimiter.
-                serialXbee.Read(serialBuffer, 1, 3);
+                for(int n = 1; n < 4; n += serialXbee.Read(serialBuffer, n, 4 - n)){}
                 if(serialBuffer[3] == RXframeType) frameOk = true;
             }   
         }
 
-        // SerialPort.Read may return fewer bytes than requested, and that count is not checked
-        // here.
-        serialXbee.Read(serialBuffer, 4, RXframe.FRAME_TOTAL_BYTES - 4 ); //Se recibe el resto del frame
+        // SerialPort.Read may return fewer bytes than requested, so it is called until the frame is complete.
+        for(int n = 4; n < RXframe.FRAME_TOTAL_BYTES; n += serialXbee.Read(serialBuffer, n, RXframe.FRAME_TOTAL_BYTES - n)){} //Se recibe el resto del frame
         // The same RXframe instance is reused and returned, so its payload is overwritten by the
         // next call.
         RXframe.setframe(serialBuffer); //Copy buffer bytes INTO the frame

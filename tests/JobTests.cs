@@ -306,6 +306,13 @@ public class JobTests : IDisposable
         vehicle.Write(new byte[] { 0x13, 0x7E, 0x00, 0x02, 0x8A, 0x55 }.Concat(frame).ToArray(), 0, 106);
         Assert.Equal(frame.Skip(15).Take(84), XbeeCommunication.receiveFrame().getFramePayload());
         Assert.Null(XbeeCommunication.receiveFrame());
+        // A frame that comes in pieces, as a serial line may hand it on.
+        var pieces = System.Threading.Tasks.Task.Run(() =>
+        {
+            foreach (var (start, count) in new[] { (0, 2), (2, 48), (50, 50) }) { vehicle.Write(frame, start, count); Thread.Sleep(100); }
+        });
+        Assert.Equal(frame.Skip(15).Take(84), XbeeCommunication.receiveFrame().getFramePayload());
+        pieces.Wait();
 
         XbeeCommunication.close();
         Assert.False(XbeeCommunication.isOpen());

@@ -43,6 +43,8 @@ namespace UnityEngine
         }
 
         Particle[] particles = new Particle[0];
+        // As in the engine, the particle calls belong to the thread that runs the frames.
+        readonly System.Threading.Thread mainThread = System.Threading.Thread.CurrentThread;
 
         public int particleCount => particles.Length;
         public bool isPaused { get; private set; }
@@ -64,7 +66,11 @@ namespace UnityEngine
 
         public void Clear() => particles = new Particle[0];
 
-        public void Pause() => isPaused = true;
+        public void Pause()
+        {
+            if (System.Threading.Thread.CurrentThread != mainThread) throw new InvalidOperationException("Pause can only be called from the main thread");
+            isPaused = true;
+        }
     }
 
     /// <summary>Holds the vertices of a line; nothing is drawn.</summary>

@@ -18,7 +18,7 @@ public static class pointCloudFile
             // Named to the second, so two runs started within the same second would try to reuse
             // one file name.
             fileName = ("pointCloud_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") +".txt");
-            fileStream = fileStream = File.Create(fileName);
+            fileStream = File.Create(fileName);
             writeToFile = new StreamWriter(fileStream);
             writeToFile.WriteLine("#/Date/calculated-X/calculated-Y/calculated-Z");
             // The mapping loop exits when this flag is false, so a failed create stops mapping
@@ -37,12 +37,12 @@ public static class pointCloudFile
     /// Called only from the mapping thread; the writer is buffered, so data reaches disk on
     /// dispose.
     /// </summary>
-    public static bool saveData(int id, LidarPoint point, DateTime measuteDateTime){
+    public static bool saveData(int id, LidarPoint point, DateTime measureDateTime){
         try{
             // Floats use the current culture's number format, and a decimal comma would not clash
             // with the slash separator.
             string dataToWrite =  id + "/"
-                                    +measuteDateTime.ToString("yyyyMMdd_HHmmss.fffffff")+ "/"
+                                    +measureDateTime.ToString("yyyyMMdd_HHmmss.fffffff")+ "/"
                                     + point.XYZposition.x + "/"
                                     + point.XYZposition.y + "/"
                                     + point.XYZposition.z;

@@ -86,11 +86,11 @@ public class LidarMeasure
     public static List<LidarPoint> transformMeasuresToPoints(LidarMeasure[] lidarMeasures, float carX, float carY, float carZ, float carAngle){
         List<LidarPoint> lidarPoints = new List<LidarPoint>();
 
-        foreach(LidarMeasure mearure in lidarMeasures)
+        foreach(LidarMeasure measure in lidarMeasures)
         {
             // Invalid measures are dropped, so the returned list can be shorter than the input or
             // empty.
-            if(mearure.lidarMeasureOk()) lidarPoints.Add(mearure.convertTolidarpoint(carX, carY, carZ, carAngle));
+            if(measure.lidarMeasureOk()) lidarPoints.Add(measure.convertTolidarpoint(carX, carY, carZ, carAngle));
         }    
 
         return lidarPoints;
@@ -104,16 +104,16 @@ public class LidarMeasure
     private LidarPoint convertTolidarpoint(float carX, float carY, float carZ, float carAngle){
         // Lidar angle sweeps the vertical plane: the sine part goes up, the cosine part is
         // horizontal reach.
-        float yPoint = lidarDistance * Mathf.Sin(lidarAngle * (float)Mathf.Deg2Rad);
-        float xAux = lidarDistance * Mathf.Cos(lidarAngle * (float)Mathf.Deg2Rad);
+        float yPoint = lidarDistance * Mathf.Sin(lidarAngle * Mathf.Deg2Rad);
+        float xAux = lidarDistance * Mathf.Cos(lidarAngle * Mathf.Deg2Rad);
         
         // Servo angle spins that horizontal reach around the vertical axis.
-        float xPoint = xAux * Mathf.Cos(servoAngle * (float)Mathf.Deg2Rad);
-        float zPoint = xAux * Mathf.Sin(servoAngle * (float)Mathf.Deg2Rad);
+        float xPoint = xAux * Mathf.Cos(servoAngle * Mathf.Deg2Rad);
+        float zPoint = xAux * Mathf.Sin(servoAngle * Mathf.Deg2Rad);
 
         //Transformacion para rotacion
-        float transCarZ = xPoint*Mathf.Cos((carAngle - 90)*(float)Mathf.Deg2Rad) - zPoint*Mathf.Sin((carAngle - 90)*(float)Mathf.Deg2Rad);
-        float transCarX = zPoint*Mathf.Cos((carAngle - 90)*(float)Mathf.Deg2Rad) + xPoint*Mathf.Sin((carAngle - 90)*(float)Mathf.Deg2Rad);
+        float transCarZ = xPoint*Mathf.Cos((carAngle - 90)*Mathf.Deg2Rad) - zPoint*Mathf.Sin((carAngle - 90)*Mathf.Deg2Rad);
+        float transCarX = zPoint*Mathf.Cos((carAngle - 90)*Mathf.Deg2Rad) + xPoint*Mathf.Sin((carAngle - 90)*Mathf.Deg2Rad);
         
         
         transCarX += carX;

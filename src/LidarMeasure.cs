@@ -53,22 +53,22 @@ public class LidarMeasure
      *  Separa cada valor del frame recibido (tipo: ushort, float, etc) para convertirlo en un objeto de lidar measure.
      *  Cada medida del frame cuenta con 2 campos: 1 de angulo de lidar (4 bytes) y 1 de distancia del lidar (2 bytes).
      *  El angulo del servo se recibe como parámetro y se asigna a todas las medidas.
-     *  Se puede determinar cuantos medidas vienen en cada frame con su tamaño / lidarMeasureByteSize de 6 (4+2).
+     *  Se puede determinar cuantos medidas vienen en cada frame con su tamaño / measureByteSize de 6 (4+2).
      *  parameter: Recibe el payload del frame y el angulo actual del servo
      *  retorno: Devuelve una lista de objetos de tipo lidarMeasure (cada uno con un angulo de lidar, distancia y angulo de servo)
     */
-    public static LidarMeasure[] extractMeasuresFromFrame(byte[] frame, ushort servoAngle){
+    public static LidarMeasure[] extractMeasuresFromFrame(byte[] payload, ushort servoAngle){
         float lidarAngle;       //4bytes
         ushort lidarDistance;   //2bytes
 
         // Trailing bytes that do not make a whole measure would overrun this array in the loop
         // below; payload length must be a multiple of 6.
-        LidarMeasure[] lidarMeasures = new LidarMeasure[frame.Length / LidarMeasure.measureByteSize];
+        LidarMeasure[] lidarMeasures = new LidarMeasure[payload.Length / LidarMeasure.measureByteSize];
         
-        for(int i=0; i < frame.Length; i += LidarMeasure.measureByteSize){
+        for(int i=0; i < payload.Length; i += LidarMeasure.measureByteSize){
             // BitConverter uses the host byte order, which must match the sender.
-            lidarAngle = System.BitConverter.ToSingle(frame, i);
-            lidarDistance = System.BitConverter.ToUInt16(frame, i+4);
+            lidarAngle = System.BitConverter.ToSingle(payload, i);
+            lidarDistance = System.BitConverter.ToUInt16(payload, i+4);
 
             lidarMeasures[i / LidarMeasure.measureByteSize] = new LidarMeasure(lidarAngle, lidarDistance, servoAngle);
             

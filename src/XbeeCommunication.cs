@@ -8,8 +8,8 @@ public static class XbeeCommunication
     /// <summary>
     /// Delimiter byte that starts every frame in this protocol.
     /// </summary>
-    private static readonly byte startFrameByte = (byte)126; //0x7e
-    private static readonly byte RXframeType = (byte)144; //0x90
+    private static readonly byte startFrameByte = 126; //0x7e
+    private static readonly byte RXframeType = 144; //0x90
 
     /// <summary>
     /// Number of 6-byte measures per received frame, giving an 84-byte payload.
